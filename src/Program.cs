@@ -25,7 +25,10 @@ internal static class Program
         var info64 = DetectOffice(RegistryView.Registry64);
         var info32 = DetectOffice(RegistryView.Registry32);
 
-        var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+        // DoNotVerify gives the desktop's path even when that folder is missing; the check would
+        // give "" instead, and the copy would no longer land on the desktop.
+        var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory,
+            Environment.SpecialFolderOption.DoNotVerify);
 
         var authUsername = Environment.UserName;
         
