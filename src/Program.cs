@@ -25,8 +25,8 @@ internal static class Program
         var info64 = DetectOffice(RegistryView.Registry64);
         var info32 = DetectOffice(RegistryView.Registry32);
 
-        // DoNotVerify gives the desktop's path even when that folder is missing; the check would
-        // give "" instead, and the copy would no longer land on the desktop.
+        // DoNotVerify gives the desktop's path even when that folder is missing; the default check
+        // would give "" instead, which CreateDirectory below rejects.
         var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory,
             Environment.SpecialFolderOption.DoNotVerify);
 
