@@ -568,11 +568,13 @@ internal static class Program
                 if (displayName.IndexOf("Access Runtime", StringComparison.OrdinalIgnoreCase) >= 0)
                     runtime = true;
 
-                // Both conditions are checked for every entry. Any display name containing
-                // "Access" without "Runtime" sets full, so one uninstall list can report both
-                // editions.
-                if (displayName.IndexOf("Access", StringComparison.OrdinalIgnoreCase) >= 0 &&
-                    displayName.IndexOf("Runtime", StringComparison.OrdinalIgnoreCase) < 0)
+                // Both conditions are checked for every entry, so one uninstall list can report
+                // both editions. Only the Access application sets full: a name that merely holds
+                // "Access" (an accessibility tool) or the Access database engine is no Access.
+                if ((displayName.StartsWith("Microsoft Access ", StringComparison.OrdinalIgnoreCase) ||
+                     displayName.StartsWith("Microsoft Office Access ", StringComparison.OrdinalIgnoreCase)) &&
+                    displayName.IndexOf("Runtime", StringComparison.OrdinalIgnoreCase) < 0 &&
+                    displayName.IndexOf("database engine", StringComparison.OrdinalIgnoreCase) < 0)
                 {
                     full = true; // e.g., "Microsoft Access 2016"
                 }

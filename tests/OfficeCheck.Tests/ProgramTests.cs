@@ -145,6 +145,17 @@ public class ProgramTests
             "DisplayName"="Microsoft Access 2019"
             """);
         Assert.Contains("Access Edition: Both (Full + Runtime)", View(report, "64"));
+
+        // Names that merely hold "Access" belong to no Access application.
+        (report, _) = Run($"""
+            {C2R}
+            "Platform"="x64"
+            {Uninstall}\Engine]
+            "DisplayName"="Microsoft Access database engine 2016 (English)"
+            {Uninstall}\Tool]
+            "DisplayName"="Accessibility Insights for Windows"
+            """);
+        Assert.Contains("Access Installed: False", View(report, "64"));
     }
 
     [Fact]
