@@ -30,13 +30,13 @@ internal static class Program
         var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory,
             Environment.SpecialFolderOption.DoNotVerify);
 
-        var authUsername = Environment.UserName;
+        var userName = Environment.UserName;
         
         // Clean filename
         var invalid = Path.GetInvalidFileNameChars();
         // Each character that is invalid in a file name becomes '_', so the output name always
         // stays one file directly on the desktop.
-        var safeUser = new string(authUsername.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+        var safeUser = new string(userName.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         // Covers a user name that is empty or whitespace, which would otherwise give
         // "MSOBitVersion-.txt".
         if (string.IsNullOrWhiteSpace(safeUser)) safeUser = "User";
@@ -102,8 +102,8 @@ internal static class Program
         // With Ctrl+C read as input it no longer ends the process, and nothing ever signals the
         // event, so the window stays open until the user closes it.
         Console.TreatControlCAsInput = true;
-        using var wla = new ManualResetEvent(false);
-        wla.WaitOne();
+        using var keepOpen = new ManualResetEvent(false);
+        keepOpen.WaitOne();
     }
 
     private static void PrintOffice(string title, OfficeInfo info)
@@ -310,8 +310,8 @@ internal static class Program
         string? c2rProductReleaseIds = null;
 
         // This reads the same Configuration key that GetAccessPresence_C2R opens again later.
-        using (var baseKey64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
-        using (var cfg = baseKey64.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration"))
+        using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
+        using (var cfg = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration"))
         {
             if (cfg != null)
             {
