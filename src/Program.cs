@@ -217,8 +217,7 @@ internal static class Program
             // rather than throwing.
             if (File.Exists(path))
             {
-                var fvi = FileVersionInfo.GetVersionInfo(path);
-                return fvi.ProductVersion;
+                return FileVersionInfo.GetVersionInfo(path).ProductVersion;
             }
         }
         catch { }
